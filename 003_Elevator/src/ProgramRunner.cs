@@ -13,13 +13,15 @@ namespace Elevator
             ChannelServices.RegisterChannel(new IpcChannel("alvivik_channel"), false);
             //Server side:
             UpdaterElevator NewInstance = new UpdaterElevator();
-            Mutex singleInstance = new Mutex(false, "alvivik_builder_mutex");
+            bool createdNew;
+            Mutex singleInstance = new Mutex(false, "alvivik_builder_mutex", out createdNew);
            
             ObjRef Ref = RemotingServices.Marshal(NewInstance, "WizardsElevatedProcessor");
 
             try
             {
-                while (!NewInstance.Exit && !singleInstance.WaitOne())
+                // Serve until Stop(); where the updater holds the mutex, also until it lets go.
+                while (!NewInstance.Exit && (createdNew || !singleInstance.WaitOne(0)))
                 {
                     Application.DoEvents();
                     Thread.Sleep(100);
