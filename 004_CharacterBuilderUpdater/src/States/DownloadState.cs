@@ -23,7 +23,7 @@ namespace CharacterBuilderUpdater.States
         {
             // Stops once copying is done or the patcher waits for pre-processing, which leaves
             // installation to InstallState.
-            ProcessMessages(progressContext, PatcherStates.CopyComplete, PatcherStates.WaitForPreProcess);
+            ProcessMessages(progressContext, PatcherStates.TaskComplete, PatcherStates.PreProcess);
         }
 
         public void Cleanup(IHasCurrentState owner, object commandParameter)

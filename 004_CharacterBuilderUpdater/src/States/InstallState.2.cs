@@ -77,8 +77,8 @@ namespace CharacterBuilderUpdater.States
 
         protected override void DoTask(IProgressContext progressContext)
         {
-            // PreProcessFinished ends the background poll once preprocessing completes.
-            IAsyncResult result = this.ProcessMessagesInBackground(progressContext, PatcherStates.PreProcessFinished);
+            // TaskComplete ends the background poll once the copy is done and saved.
+            IAsyncResult result = this.ProcessMessagesInBackground(progressContext, PatcherStates.TaskComplete);
             // Wait for the patcher to get into PreProcessor, where the preprocess folder name is known
             while ((UIData.Elevator.PreProcessLocation == null) && !result.IsCompleted)
             {

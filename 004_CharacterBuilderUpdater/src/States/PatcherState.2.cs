@@ -32,8 +32,8 @@ namespace CharacterBuilderUpdater.States
 
         public PatcherState()
         {
-            // Exit removes the package and marks the patcher Stopped, which pairs with the
-            // AddPackage call made on entry.
+            // Exit removes the package and marks the patcher Invalid, which no poll stops on. This
+            // pairs with the AddPackage call made on entry.
             Actions[StateCommands.StateExited] = (owner, commandParameter) => DetachFromPatcher();
         }
 
@@ -52,17 +52,17 @@ namespace CharacterBuilderUpdater.States
         protected virtual void DetachFromPatcher()
         {
             Patcher.RemovePackage(Settings.Default.PackageName);
-            UIData.Elevator.CurrentPatcherState = PatcherStates.Stopped;
+            UIData.Elevator.CurrentPatcherState = PatcherStates.Invalid;
         }
 
         /// <summary>
-        /// Polls every 250 ms until the patcher reaches Idle, UpdateAvailable, PostProcessed,
-        /// PreProcessFinished or one of stopStates. Progress is BytesRead over TotalBytes as a
+        /// Polls every 250 ms until the patcher reaches Idle, Failed, AllTasksComplete,
+        /// TaskComplete or one of stopStates. Progress is BytesRead over TotalBytes as a
         /// percentage; for example, 300 of 1200 bytes gives 25.
         /// </summary>
         protected void ProcessMessages(IProgressContext progressContext, params PatcherStates[] stopStates)
         {
-            PatcherStates state = PatcherStates.Stopped;
+            PatcherStates state = PatcherStates.Invalid;
             do
             {
                 // Have the elevator process any pending messages for this thread
@@ -73,7 +73,7 @@ namespace CharacterBuilderUpdater.States
                 progressContext.Progress = 100 * value;
                 System.Threading.Thread.Sleep(250);
                 state = UIData.Elevator.CurrentPatcherState;
-            } while ((state != PatcherStates.Idle) && (state != PatcherStates.UpdateAvailable) && (state != PatcherStates.PostProcessed) && (state != PatcherStates.PreProcessFinished) && !stopStates.Contains(state));
+            } while ((state != PatcherStates.Idle) && (state != PatcherStates.Failed) && (state != PatcherStates.AllTasksComplete) && (state != PatcherStates.TaskComplete) && !stopStates.Contains(state));
         }
         /// <summary>
         /// Runs the same polling loop on a delegate's thread-pool thread. The caller can keep

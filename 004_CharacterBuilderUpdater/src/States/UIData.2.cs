@@ -78,7 +78,7 @@ namespace CharacterBuilderUpdater.States
         {
             // The mutex is created already owned by this thread, so only this thread can release
             // it in StopElevator.
-            elevatorMutex = new Mutex(true, "alvivik_builder_mutex" + ApplicationID.ToString());
+            elevatorMutex = new Mutex(true, "alvivik_builder_mutex");
             String assembly = "CharacterBuilderUpdater.exe";
             ProcessStartInfo info = new ProcessStartInfo(assembly);
             info.Arguments = "elevator.exe Elevator.config "+ApplicationID.ToString();
@@ -91,7 +91,7 @@ namespace CharacterBuilderUpdater.States
             {
                 try
                 {
-                    UpdaterElevator e = Activator.GetObject(typeof(UpdaterElevator), String.Format("ipc://alvivik_channel{0}/WizardsElevatedProcessor", ApplicationID)) as UpdaterElevator;
+                    UpdaterElevator e = Activator.GetObject(typeof(UpdaterElevator), "ipc://alvivik_channel/WizardsElevatedProcessor") as UpdaterElevator;
                     e.CheckFullyReady();
                     return e;
                 }
