@@ -293,6 +293,15 @@ static int forget(int kind, const char *name)
 	return 0;
 }
 
+static void forget_all(void)
+{
+	while (items) {
+		Item *gone = items;
+		items = gone->next;
+		free_item(gone);
+	}
+}
+
 static Item *add(int kind, const char *name, const char *url, const char *output,
 		const PatcherPackageOptions *package_options)
 {
@@ -634,11 +643,25 @@ static void step_prepare(Item *item)
 	move(item, ST_DOWNLOAD);
 }
 
+/* Fetches the next listed file into folder; on failure returns 0 with its URL in url. */
+static int fetch_next(Item *item, const char *folder, char *url, size_t size)
+{
+	char path[4096];
+	FileEntry *entry = &item->desc.files[item->current];
+	snprintf(path, sizeof path, "%s/%s", folder, entry->path);
+	file_url(item->url, entry->path, url, size);
+	if (!fetch_file(url, path))
+		return 0;
+	entry->done = 1;
+	item->bytes_read += entry->size;
+	item->current++;
+	return 1;
+}
+
 /* Fetches one file a call; the descriptor is kept in the download folder as its manifest. */
 static void step_download(Item *item)
 {
 	char folder[2048], path[4096], url[4096];
-	FileEntry *entry;
 	package_path(item, "_p", folder, sizeof folder);
 	if (item->current == 0) {
 		snprintf(path, sizeof path, "%s/package.manifest", folder);
@@ -648,17 +671,11 @@ static void step_download(Item *item)
 		}
 	}
 	if (item->current < item->desc.count) {
-		entry = &item->desc.files[item->current];
-		snprintf(path, sizeof path, "%s/%s", folder, entry->path);
-		file_url(item->url, entry->path, url, sizeof url);
-		if (!fetch_file(url, path)) {
+		if (!fetch_next(item, folder, url, sizeof url)) {
 			fail(item, ERR_DOWNLOAD, "Could not download %s", url);
 			return;
 		}
-		entry->done = 1;
-		item->bytes_read += entry->size;
-		item->current++;
-		log_line("%s: downloaded %s", item->name, entry->path);
+		log_line("%s: downloaded %s", item->name, item->desc.files[item->current - 1].path);
 		if (on_status)
 			on_status(item->name, user_handle, status_of(item));
 	}
@@ -845,8 +862,7 @@ static void download_status(Item *download)
 
 static void step_download_item(Item *download)
 {
-	char path[4096], url[4096], *text;
-	FileEntry *entry;
+	char url[4096], *text;
 	switch (download->state) {
 	case DL_INVALID:
 		download->started = 1;
@@ -867,18 +883,11 @@ static void step_download_item(Item *download)
 		download->state = DL_DOWNLOAD;
 		break;
 	case DL_DOWNLOAD:
-		if (download->current < download->desc.count) {
-			entry = &download->desc.files[download->current];
-			snprintf(path, sizeof path, "%s/%s", download->output, entry->path);
-			file_url(download->url, entry->path, url, sizeof url);
-			if (!fetch_file(url, path)) {
-				raise_error(ERR_DOWNLOAD, "Could not download %s", url);
-				download->state = DL_FAILED;
-				break;
-			}
-			entry->done = 1;
-			download->bytes_read += entry->size;
-			download->current++;
+		if (download->current < download->desc.count
+				&& !fetch_next(download, download->output, url, sizeof url)) {
+			raise_error(ERR_DOWNLOAD, "Could not download %s", url);
+			download->state = DL_FAILED;
+			break;
 		}
 		if (download->current >= download->desc.count)
 			download->state = DL_COMPLETE;
@@ -896,11 +905,7 @@ EXPORT int PatcherLib_Init(const char *app_compact_name, const char *app_friendl
 {
 	(void)global_settings_url;
 	enter();
-	while (items) {
-		Item *gone = items;
-		items = gone->next;
-		free_item(gone);
-	}
+	forget_all();
 	if (patcher_options)
 		options = *patcher_options;
 	leave();
@@ -913,11 +918,7 @@ EXPORT int PatcherLib_Init(const char *app_compact_name, const char *app_friendl
 EXPORT int PatcherLib_Remove(void)
 {
 	enter();
-	while (items) {
-		Item *gone = items;
-		items = gone->next;
-		free_item(gone);
-	}
+	forget_all();
 	on_state_change = NULL;
 	on_status = NULL;
 	on_update_available = NULL;
