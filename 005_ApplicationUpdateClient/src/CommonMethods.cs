@@ -6,6 +6,7 @@ namespace ApplicationUpdate.Client
     using System.Net;
     using System.Security;
     using System.Security.Cryptography;
+    using System.ServiceModel;
     using System.ServiceModel.Description;
     using Microsoft.Win32;
 
@@ -35,6 +36,13 @@ namespace ApplicationUpdate.Client
             }
             credentials.UserName.UserName = userName;
             credentials.UserName.Password = new NetworkCredential(userName, password).Password;
+            // A plain basicHttpBinding sends no credentials; from here on it sends them as HTTP Basic.
+            BasicHttpBinding binding = endpoint.Binding as BasicHttpBinding;
+            if (binding != null)
+            {
+                binding.Security.Mode = BasicHttpSecurityMode.TransportCredentialOnly;
+                binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Basic;
+            }
         }
 
         /// <summary>

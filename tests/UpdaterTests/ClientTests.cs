@@ -1,7 +1,13 @@
 namespace UpdaterTests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.ServiceModel;
+    using System.Text;
+    using System.Threading.Tasks;
     using ApplicationUpdate.Client;
     using Xunit;
 
@@ -52,6 +58,64 @@ namespace UpdaterTests
 
             File.Delete(b);
             Assert.False(CommonMethods.VerifyFiles(Guid.Empty, folder));
+        }
+
+        [ServiceContract]
+        public interface IProbeService
+        {
+            [OperationContract]
+            void Ping();
+        }
+
+        [Fact]
+        public void KeyServiceCallsCarryCredentialsOnlyOnceSet()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://localhost:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/KeyService.svc/";
+            probe.Stop();
+            var authorizations = new List<string>();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            Task server = Task.Run(() =>
+            {
+                // Challenges every call without credentials, answers the others.
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (HttpListenerException) { return; }
+                    string authorization = context.Request.Headers["Authorization"];
+                    lock (authorizations) { authorizations.Add(authorization); }
+                    byte[] body = Encoding.UTF8.GetBytes(authorization == null ? string.Empty :
+                        "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><PingResponse xmlns=\"http://tempuri.org/\"/></s:Body></s:Envelope>");
+                    context.Response.StatusCode = authorization == null ? 401 : 200;
+                    context.Response.ContentType = "text/xml; charset=utf-8";
+                    if (authorization == null) { context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"keys\""); }
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            try
+            {
+                using (var anonymous = new ChannelFactory<IProbeService>(new BasicHttpBinding(), url))
+                {
+                    Assert.ThrowsAny<Exception>(() => anonymous.CreateChannel().Ping());
+                }
+                Assert.Equal(new string[] { null }, authorizations);
+
+                using (var loggedIn = new ChannelFactory<IProbeService>(new BasicHttpBinding(), url))
+                {
+                    loggedIn.Endpoint.SetUserNameAndPassword("alice", new NetworkCredential(string.Empty, "s3cret").SecurePassword);
+                    loggedIn.CreateChannel().Ping();
+                }
+                Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("alice:s3cret")), authorizations[authorizations.Count - 1]);
+            }
+            finally
+            {
+                listener.Stop();
+                server.Wait();
+            }
         }
     }
 }
