@@ -270,27 +270,29 @@ static void free_item(Item *item)
 	free(item);
 }
 
+/* The link that points at the named item, or the list's final NULL link. */
+static Item **link_to(int kind, const char *name)
+{
+	Item **link;
+	for (link = &items; *link; link = &(*link)->next)
+		if ((*link)->kind == kind && name && strcmp((*link)->name, name) == 0)
+			break;
+	return link;
+}
+
 static Item *find(int kind, const char *name)
 {
-	Item *item;
-	for (item = items; item; item = item->next)
-		if (item->kind == kind && name && strcmp(item->name, name) == 0)
-			return item;
-	return NULL;
+	return *link_to(kind, name);
 }
 
 static int forget(int kind, const char *name)
 {
-	Item **link;
-	for (link = &items; *link; link = &(*link)->next) {
-		if ((*link)->kind == kind && name && strcmp((*link)->name, name) == 0) {
-			Item *gone = *link;
-			*link = gone->next;
-			free_item(gone);
-			return 1;
-		}
-	}
-	return 0;
+	Item **link = link_to(kind, name), *gone = *link;
+	if (!gone)
+		return 0;
+	*link = gone->next;
+	free_item(gone);
+	return 1;
 }
 
 static void forget_all(void)
@@ -305,7 +307,7 @@ static void forget_all(void)
 static Item *add(int kind, const char *name, const char *url, const char *output,
 		const PatcherPackageOptions *package_options)
 {
-	Item *item, **tail;
+	Item *item;
 	if (!name || !url)
 		return NULL;
 	forget(kind, name);
@@ -319,9 +321,8 @@ static Item *add(int kind, const char *name, const char *url, const char *output
 	item->active = 1;
 	/* Lists and downloads count their own states from Invalid. */
 	item->state = kind == KIND_PACKAGE ? ST_IDLE : 0;
-	for (tail = &items; *tail; tail = &(*tail)->next)
-		;
-	*tail = item;
+	/* With the old one forgotten, the name's link is the list's end. */
+	*link_to(kind, name) = item;
 	return item;
 }
 
@@ -714,12 +715,13 @@ static int listed(const Descriptor *d, const char *path)
 
 static void step_process(Item *item)
 {
-	char from[4096], to[4096], *old_text;
+	char folder[2048], from[4096], to[4096], *old_text;
 	Descriptor old;
 	int i;
 	if (item->copy) {
+		package_path(item, "_p", folder, sizeof folder);
 		for (i = 0; i < item->desc.count; i++) {
-			snprintf(from, sizeof from, "%s/%s_p/%s", item->output, item->name, item->desc.files[i].path);
+			snprintf(from, sizeof from, "%s/%s", folder, item->desc.files[i].path);
 			snprintf(to, sizeof to, "%s/%s", item->output, item->desc.files[i].path);
 			if (!copy_file(from, to)) {
 				fail(item, ERR_COPY, "Could not copy to %s", to);
