@@ -87,12 +87,18 @@ namespace UpdaterTests
                     try { context = listener.GetContext(); } catch (HttpListenerException) { return; }
                     string authorization = context.Request.Headers["Authorization"];
                     lock (authorizations) { authorizations.Add(authorization); }
-                    byte[] body = Encoding.UTF8.GetBytes(authorization == null ? string.Empty :
-                        "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><PingResponse xmlns=\"http://tempuri.org/\"/></s:Body></s:Envelope>");
-                    context.Response.StatusCode = authorization == null ? 401 : 200;
-                    context.Response.ContentType = "text/xml; charset=utf-8";
-                    if (authorization == null) { context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"keys\""); }
-                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    if (authorization == null)
+                    {
+                        context.Response.StatusCode = 401;
+                        context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"keys\"");
+                    }
+                    else
+                    {
+                        byte[] body = Encoding.UTF8.GetBytes(
+                            "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><PingResponse xmlns=\"http://tempuri.org/\"/></s:Body></s:Envelope>");
+                        context.Response.ContentType = "text/xml; charset=utf-8";
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    }
                     context.Response.Close();
                 }
             });
