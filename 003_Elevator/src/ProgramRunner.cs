@@ -1,3 +1,7 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.Security.Principal;
 using System.Windows.Forms;
 using System.Threading;
 using System.Runtime.Remoting.Channels;
@@ -10,28 +14,37 @@ namespace Elevator
     {
         public static void Run()
         {
-            ChannelServices.RegisterChannel(new IpcChannel("alvivik_channel"), false);
+            Hashtable channelProperties = new Hashtable();
+            channelProperties["portName"] = "alvivik_channel";
+            // Only the user the elevator runs for may call it: other local accounts are refused.
+            channelProperties["authorizedGroup"] = WindowsIdentity.GetCurrent().Name;
+            ChannelServices.RegisterChannel(new IpcChannel(channelProperties, null, null), false);
             //Server side:
             UpdaterElevator NewInstance = new UpdaterElevator();
             bool createdNew;
             Mutex singleInstance = new Mutex(false, "alvivik_builder_mutex", out createdNew);
            
             ObjRef Ref = RemotingServices.Marshal(NewInstance, "WizardsElevatedProcessor");
+            bool ownsMutex = false;
 
             try
             {
                 // Serve until Stop(); where the updater holds the mutex, also until it lets go.
-                while (!NewInstance.Exit && (createdNew || !singleInstance.WaitOne(0)))
+                while (!NewInstance.Exit && (createdNew || !(ownsMutex = singleInstance.WaitOne(0))))
                 {
                     Application.DoEvents();
                     Thread.Sleep(100);
                 }
-            }catch
+            }catch (Exception e)
             {
-
+                Trace.TraceError("The elevator stopped serving: {0}", e);
             }finally
             {
-                RemotingServices.Unmarshal(Ref);
+                RemotingServices.Disconnect(NewInstance);
+                if (ownsMutex)
+                {
+                    singleInstance.ReleaseMutex();
+                }
                 singleInstance.Close();
             }
         }
