@@ -147,8 +147,8 @@ namespace CharacterBuilderUpdater
             {
                 // If a task throws while starting, the window moves to UpdateNotFoundState instead
                 // of waiting for Finish.
-                this.CurrentState = new UpdateNotFoundState();
                 UIData.LogError(0, "{0} in {1} threw exception: {2}", task, this.CurrentState, e);
+                this.CurrentState = new UpdateNotFoundState();
             }
         }
 
@@ -244,10 +244,12 @@ namespace CharacterBuilderUpdater
                 FlowDocument doc = sender as FlowDocument;
                 if (doc != null)
                 {
-                    var webClient = new WebClient();
-                    var bytes = webClient.DownloadData(filePath);
-                    LoadRtfDocument(doc, bytes);
-                    return bytes;
+                    using (var webClient = new WebClient())
+                    {
+                        var bytes = webClient.DownloadData(filePath);
+                        LoadRtfDocument(doc, bytes);
+                        return bytes;
+                    }
                 }
             }
             catch (Exception e)

@@ -69,7 +69,7 @@ namespace CharacterBuilderUpdater.States
             // Launch is offered only while the flag is set and the target executable exists. The
             // file check runs on every read.
             get { return allowLaunch && File.Exists(Settings.Default.LaunchApplicationPath); }
-            set { allowLaunch = value; OnPropertyChanged("NameAndPasswordOK"); }
+            set { allowLaunch = value; OnPropertyChanged("AllowLaunch"); }
         }
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace CharacterBuilderUpdater.States
             set
             {
                 allowLaunch = value;
-                this.OnPropertyChanged("NameAndPasswordOK");
+                this.OnPropertyChanged("AllowLaunch");
             }
         }
 

@@ -40,7 +40,8 @@ namespace CharacterBuilderUpdater.States
             }
             catch (MessageSecurityException mse)
             {
-                // A security failure carries the service fault as its inner exception.
+                // A security failure carries the service fault as its inner exception; without one,
+                // the login itself was rejected.
                 ReportFault(owner, mse.InnerException as FaultException);
             }
         }
@@ -48,7 +49,7 @@ namespace CharacterBuilderUpdater.States
         private static void ReportFault(IHasCurrentState owner, FaultException fault)
         {
             UIData.LogError(6, "{0} threw fault: {1}", owner.CurrentState, fault);
-            String faultReason = fault.Reason.Translations[0].Text;
+            String faultReason = fault != null ? fault.Reason.Translations[0].Text : "LoginFault";
             // The first translation of the reason forms the resource key. For example, reason
             // "LoginFault" looks up "DDI_Error_LoginFault". A reason with no matching resource
             // gives null.

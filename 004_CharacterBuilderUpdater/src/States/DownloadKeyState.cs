@@ -50,8 +50,8 @@ namespace CharacterBuilderUpdater.States
         {
             // The first reason translation selects the message. "DDI_Error_" plus the reason text
             // names the resource, so reason "X" looks up "DDI_Error_X". A missing resource makes
-            // GetString return null.
-            string faultText = fault.Reason.Translations[0].Text;
+            // GetString return null. A security failure with no service fault is a rejected login.
+            string faultText = fault != null ? fault.Reason.Translations[0].Text : "LoginFault";
 
             var errorMessage = Resources.ResourceManager.GetString(string.Format("DDI_Error_{0}", faultText));
 

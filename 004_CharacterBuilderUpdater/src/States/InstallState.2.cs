@@ -92,9 +92,10 @@ namespace CharacterBuilderUpdater.States
                 this.FilesVerified = true;
                 UIData.Elevator.BlockPreProcess = false;
                 // After the hold is released, this waits for the patcher so Finish is sent only
-                // once installing is done. If verification fails, the hold stays set and the task
-                // returns without waiting.
+                // once installing is done, and rethrows a failed poll. If verification fails, the
+                // hold stays set and the task returns without waiting.
                 result.AsyncWaitHandle.WaitOne();
+                ((Action<IProgressContext, PatcherStates[]>)result.AsyncState).EndInvoke(result);
             }
         }
     }

@@ -81,8 +81,9 @@ namespace CharacterBuilderUpdater.States
                 FilesVerified = true;
                 UIData.Elevator.BlockPreProcess = false;
                 // Waits for polling to reach UpToDate or another stop state before the task
-                // reports completion.
+                // reports completion, and rethrows a failed poll.
                 result.AsyncWaitHandle.WaitOne();
+                ((System.Action<IProgressContext, PatcherStates[]>)result.AsyncState).EndInvoke(result);
             }
 
         }

@@ -69,7 +69,8 @@ namespace CharacterBuilderUpdater.States
                 UIData.Elevator.ProcessEvents();
 
                 // Wait for a bit, then determine the current state of the patcher
-                var value = (float)UIData.Elevator.BytesRead / (float)UIData.Elevator.TotalBytes;
+                ulong totalBytes = UIData.Elevator.TotalBytes;
+                var value = totalBytes == 0 ? 0f : (float)UIData.Elevator.BytesRead / (float)totalBytes;
                 progressContext.Progress = 100 * value;
                 System.Threading.Thread.Sleep(250);
                 state = UIData.Elevator.CurrentPatcherState;
@@ -77,12 +78,13 @@ namespace CharacterBuilderUpdater.States
         }
         /// <summary>
         /// Runs the same polling loop on a delegate's thread-pool thread. The caller can keep
-        /// working and wait on the returned result.
+        /// working and wait on the returned result; its AsyncState is the delegate, whose
+        /// EndInvoke rethrows what polling threw.
         /// </summary>
         protected IAsyncResult ProcessMessagesInBackground(IProgressContext progressContext, params PatcherStates[] stopStates)
         {
             Action<IProgressContext, PatcherStates[]> action = new Action<IProgressContext, PatcherStates[]>(ProcessMessages);
-            return action.BeginInvoke(progressContext, stopStates, null, null);
+            return action.BeginInvoke(progressContext, stopStates, null, action);
         }
     }
 }

@@ -80,8 +80,9 @@ namespace CharacterBuilderUpdater.States
             {
                 UIData.Elevator.ProcessEvents();
                 // Float division avoids integer truncation. Example: 2,500,000 of 10,000,000 bytes
-                // gives 0.25, published as 25.
-                float percentComplete = ((float)UIData.Elevator.BytesRead / (float)UIData.Elevator.TotalBytes);
+                // gives 0.25, published as 25. Before the total is known, progress is 0.
+                ulong totalBytes = UIData.Elevator.TotalBytes;
+                float percentComplete = totalBytes == 0 ? 0f : ((float)UIData.Elevator.BytesRead / (float)totalBytes);
                 progressContext.Progress = percentComplete * 100.0f;
                 Thread.Sleep(250);
                 // The state is read after the sleep, so the last progress value published was read
@@ -96,12 +97,13 @@ namespace CharacterBuilderUpdater.States
 
         /// <summary>
         /// Runs ProcessMessages on a thread-pool thread through the delegate's BeginInvoke. The
-        /// returned result completes when polling stops.
+        /// returned result completes when polling stops; its AsyncState is the delegate, whose
+        /// EndInvoke rethrows what polling threw.
         /// </summary>
         protected IAsyncResult ProcessMessagesInBackground(IProgressContext progressContext, params PatcherStates[] stopStates)
         {
             Action<IProgressContext, PatcherStates[]> processMessages = ProcessMessages;
-            IAsyncResult result = processMessages.BeginInvoke(progressContext, stopStates, null, null);
+            IAsyncResult result = processMessages.BeginInvoke(progressContext, stopStates, null, processMessages);
             return result;
         }
     }

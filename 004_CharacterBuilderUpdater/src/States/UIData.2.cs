@@ -110,10 +110,11 @@ namespace CharacterBuilderUpdater.States
 
         public static void StopElevator()
         {
-            if (elevator != null)
+            UpdaterElevator running = elevator;
+            if (running != null)
             {
                 // The helper is told to stop before the mutex it started under is released.
-                elevator.Stop();
+                running.Stop();
                 elevatorMutex.ReleaseMutex();
                 elevatorMutex.Close();
                 elevator = null;

@@ -79,9 +79,10 @@ namespace CharacterBuilderUpdater.States
 
         public static void StopElevator()
         {
-            if (elevator != null)
+            UpdaterElevator running = elevator;
+            if (running != null)
             {
-                Elevator.Stop();
+                running.Stop();
                 // ReleaseMutex throws unless it runs on the thread that created the mutex.
                 elevatorMutex.ReleaseMutex();
                 elevatorMutex.Close();
