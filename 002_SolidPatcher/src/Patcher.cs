@@ -619,8 +619,13 @@ namespace Solid.Patcher
 
 			// Callbacks are registered only after Init returns, so no handler is in place while
 			// Init itself runs.
-			PatcherLib_Init(appCompactName, appFriendlyName, appRegistryPath,
-					globalSettingsURL, ref options);
+			// A failed Init leaves nothing to register or to remove later, so the instance is not
+			// made.
+			if (!PatcherLib_Init(appCompactName, appFriendlyName, appRegistryPath,
+					globalSettingsURL, ref options))
+			{
+				throw new InvalidOperationException("PatcherLib_Init failed for " + appCompactName);
+			}
 
 			// Each callback is an instance method, so these delegates also reference this object.
 			// The native side holds no managed reference, though, so once the application drops
