@@ -24,7 +24,7 @@ namespace Elevator
             bool createdNew;
             Mutex singleInstance = new Mutex(false, "alvivik_builder_mutex", out createdNew);
            
-            ObjRef Ref = RemotingServices.Marshal(NewInstance, "WizardsElevatedProcessor");
+            RemotingServices.Marshal(NewInstance, "WizardsElevatedProcessor");
             bool ownsMutex = false;
 
             try
