@@ -1,7 +1,7 @@
 /*
  * STAND-IN: a small working replacement for the outside native patcher library
  * (patcher_lib.dll) that Solid.Patcher wraps. It is not that library. It exports every
- * PatcherLib_* function that 002_SolidPatcher/src/Patcher.cs imports, with the same
+ * PatcherLib_* function that Solid.Patcher/src/Patcher.cs imports, with the same
  * signatures, Cdecl calling convention and struct layouts, and does the work with libcurl
  * (http:// and file:// URLs). Built with gcc as an ELF shared object named patcher_lib.dll so
  * that Mono's DllImport finds it beside Solid.Patcher.dll.
