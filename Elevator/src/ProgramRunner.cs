@@ -20,17 +20,17 @@ namespace Elevator
             channelProperties["authorizedGroup"] = WindowsIdentity.GetCurrent().Name;
             ChannelServices.RegisterChannel(new IpcChannel(channelProperties, null, null), false);
             //Server side:
-            UpdaterElevator NewInstance = new UpdaterElevator();
+            UpdaterElevator elevator = new UpdaterElevator();
             bool createdNew;
             Mutex singleInstance = new Mutex(false, "alvivik_builder_mutex", out createdNew);
            
-            RemotingServices.Marshal(NewInstance, "WizardsElevatedProcessor");
+            RemotingServices.Marshal(elevator, "WizardsElevatedProcessor");
             bool ownsMutex = false;
 
             try
             {
                 // Serve until Stop(); where the updater holds the mutex, also until it lets go.
-                while (!NewInstance.Exit && (createdNew || !(ownsMutex = singleInstance.WaitOne(0))))
+                while (!elevator.Exit && (createdNew || !(ownsMutex = singleInstance.WaitOne(0))))
                 {
                     Application.DoEvents();
                     Thread.Sleep(100);
@@ -40,7 +40,7 @@ namespace Elevator
                 Trace.TraceError("The elevator stopped serving: {0}", e);
             }finally
             {
-                RemotingServices.Disconnect(NewInstance);
+                RemotingServices.Disconnect(elevator);
                 if (ownsMutex)
                 {
                     singleInstance.ReleaseMutex();

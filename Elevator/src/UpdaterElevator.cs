@@ -31,16 +31,16 @@ namespace Elevator
             Exit = true;
         }
 
-        public void SetUpdateInstallStage(Guid guid, UpdateInstallStage updateInstallStage)
+        public void SetUpdateInstallStage(Guid applicationID, UpdateInstallStage updateInstallStage)
         {
-            CommonMethods.KeyStore.SetUpdateInstallStage(guid, updateInstallStage);
+            CommonMethods.KeyStore.SetUpdateInstallStage(applicationID, updateInstallStage);
         }
 
         public Patcher Patcher { get; private set; }
 
-        public void InitializePatcher(String p, String p_2, String p_3, String p_4)
+        public void InitializePatcher(String appCompactName, String appFriendlyName, String appRegistryPath, String globalSettingsURL)
         {
-            Patcher = new Patcher(p, p_2, p_3, p_4);
+            Patcher = new Patcher(appCompactName, appFriendlyName, appRegistryPath, globalSettingsURL);
 
         PreProcessLocationAvailable = new ManualResetEvent(false);
             PatcherLog = new StringBuilder();
@@ -116,9 +116,9 @@ namespace Elevator
             Patcher.AddPackage(packageName, packageURL, outputPath);
         }
 
-        public void FinishUpdate(Guid guid)
+        public void FinishUpdate(Guid applicationID)
         {
-            CommonMethods.KeyStore.FinishUpdate(guid);
+            CommonMethods.KeyStore.FinishUpdate(applicationID);
         }
 
         public void WriteAllBytes(String path, Byte[] content)
