@@ -15,9 +15,8 @@ namespace CharacterBuilderUpdater.States
         /// <param name="action">The action.</param>
         public static DispatcherOperation BeginInvoke(this Dispatcher dispatcher, Action action)
         {
-            // The cast binds the call to Dispatcher's own BeginInvoke(Delegate, object[]) rather
-            // than to this extension. A null array passes no arguments.
-            return dispatcher.BeginInvoke((Delegate)action, null);
+            // A null array passes no arguments.
+            return dispatcher.BeginInvoke(action, null);
         }
 
         /// <summary>
@@ -30,7 +29,7 @@ namespace CharacterBuilderUpdater.States
             // Without an owner the action runs synchronously on the calling thread and null is
             // returned, so callers cannot count on a DispatcherOperation.
             if (owner != null)
-                return owner.Dispatcher.BeginInvoke((Delegate)action);
+                return owner.Dispatcher.BeginInvoke(action);
             
             // If there is no owner, just invoke inline.
             action();
@@ -51,7 +50,7 @@ namespace CharacterBuilderUpdater.States
                 action();
                 return;
         }
-            dispatcher.BeginInvoke((Delegate)action);
+            dispatcher.BeginInvoke(action);
         }
 
         /// <summary>

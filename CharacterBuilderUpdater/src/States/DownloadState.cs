@@ -34,7 +34,7 @@ namespace CharacterBuilderUpdater.States
         protected override void TaskFinished(IHasCurrentState owner, object commandParameter)
         {
             owner.CurrentState = new InstallState();
-            // Any recorded stage other than InstallComplete makes the next update check offer
+            // Any recorded stage other than StageSuccess makes the next update check offer
             // ContinueUpdateState.
             UIData.Elevator.SetUpdateInstallStage(UIData.ApplicationID, UpdateInstallStage.DownloadComplete);
         }

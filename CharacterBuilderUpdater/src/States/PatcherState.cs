@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Solid.Patcher;
 using ApplicationUpdate.Client;
-using System.IO;
 using CharacterBuilderUpdater.Properties;
 
 namespace CharacterBuilderUpdater.States
@@ -20,7 +19,7 @@ namespace CharacterBuilderUpdater.States
         /// </summary>
         static PatcherState()
         {
-            UIData.Elevator.InitializePatcher(Settings.Default.PackageName, "Character Builder", "SOFTWARE\\AlvoVia\\2a1ddbc4-4503-4392-9548-d0010d1ba9b1", "");
+            UIData.Elevator.InitializePatcher(Settings.Default.PackageName, "Character Builder", "SOFTWARE\\AlvoVia\\" + UIData.ApplicationID, "");
         }
 
         private static void Patcher_PreProcess(string packageName, int userHandle, out bool waitForProcess, out bool performCopy, out bool performDelete, PatcherPreProcessParam preProcess)
@@ -46,7 +45,7 @@ namespace CharacterBuilderUpdater.States
 
         protected virtual void AttachToPatcher()
         {
-            UIData.Elevator.AddPackage(Settings.Default.PackageName, Settings.Default.PackageURL, Path.Combine(Environment.CurrentDirectory, ""));
+            UIData.Elevator.AddPackage(Settings.Default.PackageName, Settings.Default.PackageURL, Environment.CurrentDirectory);
         }
 
         protected virtual void DetachFromPatcher()
@@ -70,7 +69,7 @@ namespace CharacterBuilderUpdater.States
 
                 // Wait for a bit, then determine the current state of the patcher
                 ulong totalBytes = UIData.Elevator.TotalBytes;
-                var value = totalBytes == 0 ? 0f : (float)UIData.Elevator.BytesRead / (float)totalBytes;
+                var value = totalBytes == 0 ? 0f : (float)UIData.Elevator.BytesRead / totalBytes;
                 progressContext.Progress = 100 * value;
                 System.Threading.Thread.Sleep(250);
                 state = UIData.Elevator.CurrentPatcherState;

@@ -79,8 +79,7 @@ namespace CharacterBuilderUpdater.States
             // The mutex is created already owned by this thread, so only this thread can release
             // it in StopElevator.
             elevatorMutex = new Mutex(true, "alvivik_builder_mutex");
-            String assembly = "CharacterBuilderUpdater.exe";
-            ProcessStartInfo info = new ProcessStartInfo(assembly);
+            ProcessStartInfo info = new ProcessStartInfo("CharacterBuilderUpdater.exe");
             info.Arguments = "elevator.exe Elevator.config "+ApplicationID.ToString();
             Process process = Process.Start(info);
             process.EnableRaisingEvents = true;
